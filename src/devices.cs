@@ -231,6 +231,13 @@ namespace watchdog2
 	}
 
 
+	/// <summary>
+	/// A device in the miner's replies; nothing reads its members yet.
+	/// </summary>
+	[DataContract]
+	class device
+	{
+	}
 	[DataContract]
 	class http_device
 	{

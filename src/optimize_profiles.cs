@@ -26,6 +26,14 @@ namespace watchdog2
         internal string name;
     }
 
+    /// <summary>
+    /// A device entry of an algo profile; nothing reads its members yet.
+    /// </summary>
+    [DataContract]
+    class pp_device
+    {
+    }
+
     [DataContract]
     class pp_algo_profiles
     {
