@@ -616,7 +616,7 @@ namespace watchdog2
 
                 // 1001 is the only exit code accepted as a passing test run.
                 if (new_proc.ExitCode != 1001)
-                    throw new Exception("Process " + exename + "ended with incorrect code, expected=1001, got=" + new_proc.ExitCode.ToString());
+                    throw new Exception("Process " + exename + " ended with incorrect code, expected=1001, got=" + new_proc.ExitCode.ToString());
 
                 if (can_use_logger)
                 {
