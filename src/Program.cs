@@ -12,29 +12,30 @@ namespace watchdog2
         [STAThread]
         internal static int Main(string[] args)
         {
+            string command = args.Length > 0 ? args[0] : null;
             // The updater test-runs a new build with --test and accepts only this exit code.
-            if (args.Length > 0 && args[0] == "--test")
+            if (command == "--test")
                 return 1001;
 
             GlobalLangShort = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             CanUseLogger = true;
 
-            if (args.Length > 0 && args[0] == "--makepackage")
+            if (command == "--makepackage")
             {
                 updater.make_package();
                 return 0;
             }
-            if (args.Length > 0 && args[0] == "--dumplang")
+            if (command == "--dumplang")
             {
                 UI.lang.language.DumpToFile();
                 return 0;
             }
-            if (args.Length > 2 && args[0] == "--portrtf")
+            if (command == "--portrtf" && args.Length > 2)
             {
                 UI.lang.language.PortRTF(args[1], args[2]);
                 return 0;
             }
-            if (args.Length > 1 && args[0] == "--updatedfrom")
+            if (command == "--updatedfrom" && args.Length > 1)
                 updater.update_script(args[1]);
 
             updater.configured_UpdateResult = (errmsg) =>
