@@ -84,6 +84,8 @@ public class AutoCloseMessageBox
         {
             res = System.Windows.Forms.DialogResult.None;
         }
+        // The box is closed, so its timer stops here and cannot tick against the next box's form.
+        AutoCloseMessageBox.autoCloseTimer.Dispose();
         return res;
     }
 

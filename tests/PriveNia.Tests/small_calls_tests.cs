@@ -1,5 +1,7 @@
 using System.Net;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace watchdog2.Tests
@@ -31,6 +33,28 @@ namespace watchdog2.Tests
             }
             Assert.NotNull(xmrig.get_current_hashrate(out double none));
             Assert.Equal(0, none);
+        }
+
+        [Fact]
+        public void auto_close_box_closes_at_its_own_timeout_only()
+        {
+            DialogResult timed_out = DialogResult.None, first = DialogResult.None, second = DialogResult.None;
+            Thread boxes = new Thread(() =>
+            {
+                timed_out = AutoCloseMessageBox.Show("timed out", 300);
+                first = AutoCloseMessageBox.Show("first", "first", 1500);
+                Thread.Sleep(500);
+                second = AutoCloseMessageBox.Show("second", "second", 60000);
+            });
+            boxes.Start();
+            // Mono keeps a box open when its owner is disposed, so the timed-out box is answered late.
+            Thread.Sleep(1000);
+            test_env.answer_boxes(() => first != DialogResult.None, DialogResult.OK);
+            Thread.Sleep(2500);
+            test_env.answer_boxes(() => !boxes.IsAlive, DialogResult.OK);
+            Assert.Equal(DialogResult.None, timed_out);
+            Assert.Equal(DialogResult.OK, first);
+            Assert.Equal(DialogResult.OK, second);
         }
 
         [Fact]
