@@ -462,6 +462,7 @@ namespace watchdog2
             string sha256 = LatestVersionSHA256;
             signature_data[] sigs = LatestSignatures;
             bool is_rc = LatestIsRC;
+            string package_url = LatestPackageFullURL;
             if (release == null || sha256 == null)
             {
                 Logger.LogEvent(Logger.SeverityLevel.INFO, "updater", "Cannot update, version or SHA256 unknown");
@@ -470,7 +471,7 @@ namespace watchdog2
             Logger.LogEvent(Logger.SeverityLevel.INFO, "updater", "Updating to: " + release + " package SHA256: " + sha256);
             
             string full_url;
-            if (LatestPackageFullURL == null)
+            if (package_url == null)
             {
                 full_url = updater.PACKAGE_URL[updater.PACKAGE_INDEX]
                     + release + "/"
@@ -480,7 +481,7 @@ namespace watchdog2
             }
             else
             {
-                full_url = LatestPackageFullURL;
+                full_url = package_url;
             }
 
             try
@@ -555,7 +556,7 @@ namespace watchdog2
                     installer.set_registry_key("DisplayVersion", "v" + release);
                 }
                 
-                MessageBox.Show(UI.lang.language.GetText("UPDT0005") + LatestVersionStr
+                MessageBox.Show(UI.lang.language.GetText("UPDT0005") + release
                     + UI.lang.language.GetText("UPDT0006"), UI.lang.language.GetText("UPDT0004"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Set only after every check has passed; finalize_update acts on this flag.
                 _new_ver_downloaded = true;

@@ -462,7 +462,7 @@ namespace watchdog2.UI.lang
 
                     // download from server
                     fileentries = NET.data.lang.GetLanguage(dat._short, dat.group, out fileversion, Program.CanUseLogger);
-                    if ((fileentries != null) && (Program.CanUseLogger))
+                    if (fileentries != null)
                     {
                         // save file
                         Directory.CreateDirectory(Path.Combine(szDirPath, Properties.Settings.Default.MultiLanguageFolder));
