@@ -20,17 +20,7 @@ namespace watchdog2
             }
         }
 
-        public static void set_registry_key(string name, int value)
-        {
-            set_registry_value(name, value);
-        }
-
-        public static void set_registry_key(string name, string value)
-        {
-            set_registry_value(name, value);
-        }
-
-        private static void set_registry_value(string name, object value)
+        public static void set_registry_key(string name, object value)
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UNINSTALL_KEY))
             {
