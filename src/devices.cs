@@ -155,10 +155,9 @@ namespace watchdog2
 		/// </summary>
 		public bool IsAnySet()
 		{
-			foreach (var x in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
 			{
-				var xx = x.GetValue(this);
-				if (xx != null)
+				if (field.GetValue(this) != null)
 					return true;
 			}
 			return false;
@@ -171,10 +170,10 @@ namespace watchdog2
 		public string GetSetString()
 		{
 			string ret = "";
-			foreach (var x in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
 			{
-				var xx = x.GetValue(this);
-				if (xx != null)
+				var value = field.GetValue(this);
+				if (value != null)
 				{
 
 					// Timings are typed object because JSON may deliver numbers, strings or other
@@ -182,10 +181,10 @@ namespace watchdog2
 					// object) is dropped silently instead of failing the whole string.
 					try
 					{
-						int val = Convert.ToInt32(xx);
+						int val = Convert.ToInt32(value);
 						// This runs only after the conversion succeeded, so a failed field never
 						// leaves a half-written fragment behind.
-						ret += ",\"" + x.Name;
+						ret += ",\"" + field.Name;
 						ret += "=" + val.ToString() + "\"";
 					}
 					catch
@@ -219,11 +218,10 @@ namespace watchdog2
 		/// </summary>
 		public string CustomToString()
 		{
-			string sss = "\r\n" +
+			return "\r\n" +
 				"Limits" + "\t\t" + "TDP" + "\t\t" + "CoreDelta" + "\t\t" + "VRamDelta" + "\r\n" +
 				"Min:" + "\t\t" + tdp_min.ToString() + "\t\t" + core_delta_min.ToString() + "\t\t" + vram_delta_min.ToString() + "\r\n" +
 				 "Max:" + "\t\t" + tdp_max.ToString() + "\t\t" + core_delta_max.ToString() + "\t\t" + vram_delta_max.ToString();
-			return sss;
 		}
 
 

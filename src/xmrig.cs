@@ -59,13 +59,13 @@ namespace watchdog2
             try
             {
                 // get hashrates only via json api
-                string http_string1 = http_get_response(SUMMARY_QURL);
+                string http_string = http_get_response(SUMMARY_QURL);
 
                 // deserialize based on structure above
                 http_result2 obj = new http_result2();
-                MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(http_string1));
-                DataContractJsonSerializer derp = new DataContractJsonSerializer(obj.GetType());
-                obj = derp.ReadObject(ms) as http_result2;
+                MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(http_string));
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+                obj = serializer.ReadObject(ms) as http_result2;
                 ms.Close();
 
                 // A null, empty or null-first "total" gives 0 instead of an exception.
