@@ -100,9 +100,9 @@ namespace watchdog2
                 {
                     string resp = sr.ReadToEnd();
                     latest_version lv = new latest_version();
-                    MemoryStream stream1 = new MemoryStream(UTF8Encoding.UTF8.GetBytes(resp));
-                    lv = new System.Runtime.Serialization.Json.DataContractJsonSerializer(lv.GetType()).ReadObject(stream1) as latest_version;
-                    stream1.Close();
+                    MemoryStream stream = new MemoryStream(UTF8Encoding.UTF8.GetBytes(resp));
+                    lv = new System.Runtime.Serialization.Json.DataContractJsonSerializer(lv.GetType()).ReadObject(stream) as latest_version;
+                    stream.Close();
 
                     lv_data = lv;
                     return null;
@@ -139,7 +139,7 @@ namespace watchdog2
             int CURRENT_VERSION_INT = VersionIntFromString(Application.ProductVersion);
 
             bool shown_update_notification = false;
-            int var_last_idx = 0;
+            int version_url_idx = 0;
 
             Logger.LogEvent(Logger.SeverityLevel.DEBUG, "updater", "Thread started, current version (int): " + CURRENT_VERSION_INT.ToString());
             while (_running)
@@ -147,7 +147,7 @@ namespace watchdog2
                 try
                 {
                     latest_version lv;
-                    string error_msg = get_available_versions_internal(out lv, true, var_last_idx);
+                    string error_msg = get_available_versions_internal(out lv, true, version_url_idx);
                     if (error_msg == null)
                     {
                         //check rc or stable version
@@ -173,7 +173,7 @@ namespace watchdog2
                         LatestVersionSHA256 = lv.package_sha256.ToUpper();
                         LatestPackageFullURL = lv.package_url;
                         LatestSignatures = lv.sigs;
-                        PACKAGE_INDEX = var_last_idx;
+                        PACKAGE_INDEX = version_url_idx;
                         Logger.LogEvent(Logger.SeverityLevel.INFO, "updater", "Latest version: " + LatestVersionStr);
                         if (CURRENT_VERSION_INT < LatestVersion)
                         {
@@ -205,15 +205,15 @@ namespace watchdog2
                     }
                     // Only reached when the check succeeded, since every failure path above throws
                     // into the catch.
-                    var_last_idx = 0;
+                    version_url_idx = 0;
                 }
                 catch (Exception ex)
                 {
                     Logger.LogEvent(Logger.SeverityLevel.DEBUG, "updater", ex.Message);
-                    ++var_last_idx;
+                    ++version_url_idx;
                     // On failure the next poll tries the next version URL, wrapping around; on
                     // success the index resets to 0 so the first URL is always preferred.
-                    var_last_idx %= VERSION_URL.Length;
+                    version_url_idx %= VERSION_URL.Length;
                 }
 
                 long ctr = 0;
@@ -453,7 +453,6 @@ namespace watchdog2
             }
         }
 
-        //Updates to Latest Version (updater.update_to_latest_version);
         public static void update_to_latest_version()
         {
             // Snapshots the shared fields first so a poll that lands mid-update cannot mix data
@@ -888,7 +887,7 @@ namespace watchdog2
                 SHA256Managed sha256 = new SHA256Managed();
                 string hash_str = qmsecurity.ByteArrayToString(sha256.ComputeHash(compressed_array)).ToUpper();
                 
-                string filename_out = Properties.Settings.Default.NETDataUpdateURLPartPackage + Application.ProductVersion.ToString()
+                string filename_out = Properties.Settings.Default.NETDataUpdateURLPartPackage + Application.ProductVersion
                     + "_RC"
                     + Properties.Settings.Default.NETDataUpdateURLPackageExt;
                 File.WriteAllBytes(filename_out, compressed_array);
