@@ -279,9 +279,9 @@ namespace watchdog2.UI.lang
             _lang_db_en["EULA0000"] = eulatext;
         }
 
-        public static void SetNoticeEn(string eulatext)
+        public static void SetNoticeEn(string text)
         {
-            _lang_db_en["NOTICE0000"] = eulatext;
+            _lang_db_en["NOTICE0000"] = text;
         }
 
         public static void SetETHF0001En(string text)
